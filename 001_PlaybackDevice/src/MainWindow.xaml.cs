@@ -119,22 +119,26 @@ namespace PlaybackDevice
                             {
                                 ServiceController sc1 = new ServiceController("NordaNex Service");
 
+                                // Only a service that can take a stop now is stopped; a stopped one goes straight to the start.
                                 if (sc1.CanStop)
                                 {
-                                }
-                                sc1.Stop();
-                                // Polls once a second until the service reports Stopped.
-                                while ((!(sc1.Status == ServiceControllerStatus.Stopped) | sc1.Status == ServiceControllerStatus.StopPending))
-                                {
-                                    Thread.Sleep(1000);
-                                    sc1.Refresh();
+                                    sc1.Stop();
+                                    // Polls once a second until the service reports Stopped.
+                                    while ((!(sc1.Status == ServiceControllerStatus.Stopped) | sc1.Status == ServiceControllerStatus.StopPending))
+                                    {
+                                        Thread.Sleep(1000);
+                                        sc1.Refresh();
+                                    }
                                 }
 
-                                // Up to 100 start attempts one second apart, about 100 s, stopping
-                                // as soon as the service reports Running.
+                                // Polls up to 100 times one second apart, about 100 s, stopping as soon
+                                // as the service reports Running; Start is sent only while it is Stopped.
                                 for (PV_loop = 0; (!(sc1.Status == ServiceControllerStatus.Running) & PV_loop < 100); PV_loop = PV_loop + 1)
                                 {
-                                    sc1.Start();
+                                    if (sc1.Status == ServiceControllerStatus.Stopped)
+                                    {
+                                        sc1.Start();
+                                    }
                                     Thread.Sleep(1000);
                                     sc1.Refresh();
                                 }

@@ -74,6 +74,7 @@ namespace PSDriverInstaller
                 catch (Exception e2)
                 {
                     System.Console.WriteLine(e2.Message);
+                    Environment.ExitCode = 1;
                 }
 
                 // The endpoint tool lives in the install folder itself, not in the driver
