@@ -114,8 +114,7 @@ namespace PlaybackDevice
                         ServiceController[] services = ServiceController.GetServices();
                         foreach (ServiceController service in services)
                         {
-                            string Service_Name2 = service.ServiceName;
-                            if (Service_Name2 == "NordaNex Service")
+                            if (service.ServiceName == "NordaNex Service")
                             {
                                 ServiceController sc1 = new ServiceController("NordaNex Service");
 
