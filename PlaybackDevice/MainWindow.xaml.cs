@@ -118,7 +118,8 @@ namespace PlaybackDevice
                             {
                                 ServiceController sc1 = new ServiceController("NordaNex Service");
 
-                                // Only a service that can take a stop now is stopped; a stopped one goes straight to the start.
+                                // Only a service that can take a stop now is stopped; a stopped one goes
+                                // straight to the start.
                                 if (sc1.CanStop)
                                 {
                                     sc1.Stop();
